@@ -972,11 +972,13 @@ namespace Syvetix.EFP
                 derivedTypes.Add("Payment", typeof(XmlLiabilityPaymentOrPaymentHistoryData));
                 derivedTypes.Add("PaymentHistory", typeof(XmlLiabilityPaymentOrPaymentHistoryData));
                 derivedTypes.Add("Company940StateCreditReduction", typeof(Xml940StateCreditReductionData));
+                derivedTypes.Add("Company940ScheduleR", typeof(Xml940StateCreditReductionData));
                 derivedTypes.Add("ScheduleB", typeof(Xml941ScheduleBData));
                 derivedTypes.Add("Client", typeof(Xml941ScheduleRData));
                 derivedTypes.Add("Company1094COtherALEMember", typeof(Xml1094COtherALEMemberData));
                 derivedTypes.Add("Dependent", typeof(XmlDependentData));
                 derivedTypes.Add("Worksite", typeof(XmlWorksiteData));
+                derivedTypes.Add("WorkersCompensation", typeof(XmlWorkersCompensationData));
                 derivedTypes.Add("Total", typeof(XmlTotalData));
                 derivedTypes.Add("EncryptedField", typeof(XmlEncryptedFieldData));
                 derivedTypes.Add("EParameter", typeof(XmlEParameterData));

@@ -655,7 +655,7 @@ namespace Syvetix.EFP
             {
                 if (companyID == null || companyID.Length == 0 || company.CompanyID == companyID)
                 {
-                    foreach (XmlWorksiteData worksite in company.WorkersCompensations)
+                    foreach (XmlWorkersCompensationData worksite in company.WorkersCompensations)
                     { 
                         yield return worksite.GetData();
                     }
@@ -1254,7 +1254,7 @@ namespace Syvetix.EFP
 
         public void ConvertOldLocalsToEFPLocals()
         {
-            List<EFPOldLocalMuni> localCodesToConvert = new List<EFPOldLocalMuni>();
+            List<LocalMuni> localCodesToConvert = new List<LocalMuni>();
             bool rebuildCLocalHash = false;
             foreach (XmlCompanyData company in companies)
             {
@@ -1280,16 +1280,16 @@ namespace Syvetix.EFP
                     if (emp != null && emp.EmployeeLocals != null && emp.EmployeeLocals.Where(e => !e.LocalCode.StartsWith("US-")).ToList().Count() > 0)
                     {
                         // Once an employee has any old-style local, all of that employee's locals
-                        // are collected. Contains compares by reference here, so the list is
-                        // deduplicated again by value below.
+                        // are collected. Contains compares LocalMuni values, and the list is
+                        // deduplicated again below.
                         localCodesToConvert.AddRange(emp.EmployeeLocals.Select(e =>
-                            new EFPOldLocalMuni { LocalCode = e.LocalCode, MunicipalityCode = e.MunicipalityCode }).Where(lc => !localCodesToConvert.Contains(lc)));
+                            new LocalMuni { LocalCode = e.LocalCode, MunicipalityCode = e.MunicipalityCode }).Where(lc => !localCodesToConvert.Contains(lc)));
                     }
                 }
             }
 
-            List<EFPOldLocalMuni> filteredlocalCodesToConvert = new List<EFPOldLocalMuni>();
-            foreach (EFPOldLocalMuni locMuni in localCodesToConvert)
+            List<LocalMuni> filteredlocalCodesToConvert = new List<LocalMuni>();
+            foreach (LocalMuni locMuni in localCodesToConvert)
             {
                 // Deduplicate by local code plus municipality code, so each pair is sent to the
                 // service only once.

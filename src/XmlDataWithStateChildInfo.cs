@@ -3,7 +3,6 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using ZenithCommon;
 
 namespace Syvetix.EFP
 {
