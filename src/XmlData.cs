@@ -74,7 +74,7 @@ namespace Syvetix.EFP
                     _new1099TypeMapping.Add("Form1098E", "1098-E");
                     _new1099TypeMapping.Add("Form1098T", "1098-T");
                     _new1099TypeMapping.Add("Form1098", "1098");
-                    _new1099TypeMapping.Add("FormW2G", "W2-G");
+                    _new1099TypeMapping.Add("FormW2G", "W-2G");
                     _new1099TypeMapping.Add("Form1099C", "1099-C");
                     _new1099TypeMapping.Add("Form1042S", "1042-S");
                 }
@@ -184,6 +184,7 @@ namespace Syvetix.EFP
         {
             Name = name;
             Parent = parent;
+            Children = new Dictionary<string, List<XmlData>>();
         }
 
         public XmlData(XmlReader reader, XmlData parent)
@@ -229,7 +230,7 @@ namespace Syvetix.EFP
                 {
                     string value = (string)GetValueOnMeOrInMyParents(key);                    
                     AddData(key, value, true);
-                    _primaryKeysWithParentPrimaryKeys.Add(reader.Name);
+                    _primaryKeysWithParentPrimaryKeys.Add(key);
                 }               
             }            
 
@@ -758,7 +759,7 @@ namespace Syvetix.EFP
                         }
                         else
                         {
-                            AddUnknowwn1099Box("Box1099Code" + k, reader["Value"], k);
+                            AddUnknowwn1099Box("Box1099Code" + k.BoxCode, reader["Value"], k);
                         }
                     }
 

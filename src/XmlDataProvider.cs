@@ -1766,7 +1766,7 @@ namespace Syvetix.EFP
                                         // Determining and applying the reporting jurisdiction
                                         if (local.LocalCode != worksitePSDInfo.ReportingJurisdiction)
                                         {
-                                            local.Description += String.Format("The worksite PSD {2} for this local is different from the effective PSD {3}. The reporting jurisdiction will be set to the reporting jurisdiction associated with the worksite PSD. From {0} to {1}.", local.LocalCode, worksitePSDInfo.ReportingJurisdiction, local.PSDCode, worksitePSDInfo.PSDCode);
+                                            local.Description += String.Format("The worksite PSD {2} for this local is different from the effective PSD {3}. The reporting jurisdiction will be set to the reporting jurisdiction associated with the worksite PSD. From {0} to {1}.", local.LocalCode, worksitePSDInfo.ReportingJurisdiction, worksitePSDInfo.PSDCode, local.PSDCode);
                                             description += "<p>" + String.Format("The worksite PSD {2} for this local is different from the effective PSD {3}. The reporting jurisdiction will be set to the reporting jurisdiction associated with the worksite PSD. <b>From {0} to {1}.</b>", local.LocalCode, worksitePSDInfo.ReportingJurisdiction, worksitePSDInfo.PSDCode, lpsdInfo.PSDCode) + "</p>";
                                         }
                                         else
@@ -1776,20 +1776,21 @@ namespace Syvetix.EFP
                                         }
 
                                         // The reporting jurisdiction comes from the worksite's
-                                        // PSD, not from the local's own PSD.
+                                        // PSD, or from the local's own PSD when the worksite has none.
                                         string localReportingjurisdiction = worksitePSDInfo.ReportingJurisdiction;
-                                        if (localReportingjurisdiction == BLANK_PSD)
+                                        if (worksitePSDInfo.PSDCode == BLANK_PSD)
                                         {
                                             localReportingjurisdiction = lpsdInfo.ReportingJurisdiction;
                                         }
 
                                         // An empty reporting jurisdiction leaves the local code
-                                        // unchanged. The unknown and blank PSD placeholders both
-                                        // carry an empty ReportingJurisdiction, so locals that
-                                        // resolve to them keep their old code.
+                                        // unchanged. The unknown PSD placeholder carries an empty
+                                        // ReportingJurisdiction, so locals that resolve to it
+                                        // keep their old code.
                                         if (!string.IsNullOrEmpty(localReportingjurisdiction))
                                         {
                                             local.LocalCode = localReportingjurisdiction;
+                                            AddPALocalToListOfLocalsToReport(local);
                                         }
 
                                         string origMuniCode = local.MunicipalityCode;
