@@ -107,7 +107,8 @@ namespace Syvetix.EFP
         /// <summary>
         /// Fills both box maps from the web service, keyed by form type, lowercase code and year.
         /// Then every Decimal, Boolean, Int32 or DateTime box name is added to FieldDataTypes, so
-        /// AddData types those box values. A duplicate key from the service makes Add throw.
+        /// AddData types those box values. A duplicate key from the service makes Add throw, and
+        /// a failure leaves both maps unset.
         /// </summary>
         private static void PopulateTen99FormBoxesInfo()
         {
@@ -138,6 +139,10 @@ namespace Syvetix.EFP
             }
             catch
             {
+                // Left unset, so the next use asks the service again instead of keeping a
+                // partial map.
+                _ten99TFCBoxCodeMapping = null;
+                _ten99BoxCodeMapping = null;
                 throw;
             }
         }
@@ -152,12 +157,14 @@ namespace Syvetix.EFP
             {
                 if (_fieldDataTypes == null)
                 {
-                    _fieldDataTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    Dictionary<string, string> fieldDataTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                     foreach (var dataProviderField in EFPWebService.Client.GetAllDataProviderFields())
                     {
                         if (dataProviderField.IsValue && !string.IsNullOrWhiteSpace(dataProviderField.Name) && !string.IsNullOrWhiteSpace(dataProviderField.DataType))
-                            _fieldDataTypes[dataProviderField.Name] = dataProviderField.DataType;
+                            fieldDataTypes[dataProviderField.Name] = dataProviderField.DataType;
                     }
+                    // Set only once the service has answered, so a failed call is asked again.
+                    _fieldDataTypes = fieldDataTypes;
                 }
                 return _fieldDataTypes;
             }
@@ -228,7 +235,7 @@ namespace Syvetix.EFP
             {
                 foreach (string key in parent.PrimaryKeys)
                 {
-                    string value = (string)GetValueOnMeOrInMyParents(key);                    
+                    string value = GetValueOnMeOrInMyParents(key)?.ToString();                    
                     AddData(key, value, true);
                     _primaryKeysWithParentPrimaryKeys.Add(key);
                 }               

@@ -299,7 +299,8 @@ namespace Syvetix.EFP
                         List<XmlData> empsToLookThrough = new List<XmlData>();
 
                         // A null employee ID scans every employee of the company. Any non-null ID,
-                        // empty included, looks up that single employee and filters again below.
+                        // empty included, looks up that single employee and filters again below,
+                        // where a company without it gives nothing.
                         if (employeeID == null)
                         {
                             empsToLookThrough = company.Employees;
@@ -311,7 +312,7 @@ namespace Syvetix.EFP
 
                         foreach (XmlEmployeeData employee in empsToLookThrough)
                         {
-                            if (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID)
+                            if (employee != null && (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID))
                             {
                                 foreach (Dictionary<string, object> localData in employee.GetDataForLocal(state, localCode, municipalityCode))
                                 {
@@ -362,7 +363,7 @@ namespace Syvetix.EFP
 
                         foreach (XmlEmployeeData employee in empsToLookThrough)
                         {
-                            if (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID)
+                            if (employee != null && (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID))
                             {
                                 foreach (Dictionary<string, object> localData in employee.GetDataForLocalOther(state, localCode, municipalityCode, taxType))
                                 {
@@ -479,7 +480,7 @@ namespace Syvetix.EFP
 
                     foreach (XmlEmployeeData employee in empsToLookThrough)
                     {
-                        if (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID)
+                        if (employee != null && (employeeID == null || employeeID.Length == 0 || employee.EmployeeID == employeeID))
                         {
                             foreach (Dictionary<string, object> stateData in employee.GetDataForState(state))
                             {
@@ -1720,6 +1721,7 @@ namespace Syvetix.EFP
                                             createdWorksite.wZip = emp.eZip;
                                             createdWorksite.wZipExtension = emp.eZipExtension;
                                             worksiteIDWithSamePSDasHomePSD = createdWorksite.WorksiteID;
+                                            worksiteIdToWorksitePSD.Add(worksiteIDWithSamePSDasHomePSD, createdWorksite.wPSDCode);
                                         }
 
                                         // Residency is decided once per local, and the same answer

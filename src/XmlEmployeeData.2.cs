@@ -18,6 +18,7 @@ namespace Syvetix.EFP
     public XmlEmployeeData(XmlReader reader, XmlData parent) : base(reader, parent)
     {
       var comp = this.GetCompanyData();
+      bool isNewHire = false;
 
 
       // Both range ends must be set; an unset end stays DateTime.MinValue and skips the new-hire
@@ -28,6 +29,7 @@ namespace Syvetix.EFP
         if(((comp.NewHireStartDate <= this.HireDate) && (this.HireDate <= comp.NewHireEndDate)) ||
           ((comp.NewHireStartDate <= this.RehireDate) && (this.RehireDate <= comp.NewHireEndDate)))
         {
+          isNewHire = true;
           //Store the state for the 941c
           if (this.WorksiteID != null && comp.GetWorksiteData(this.WorksiteID).ContainsKey("wState") && comp.GetWorksiteData(this.WorksiteID)["wState"] != null)
           {
@@ -69,10 +71,10 @@ namespace Syvetix.EFP
       _ = this.Dependents;
 
       //Employee state employed is really the best measure of this.
-      if(string.IsNullOrEmpty(this.StateEmployed) == false)
+      if(string.IsNullOrEmpty(this.StateEmployed) == false && isNewHire)
       {
-        // StateEmployed is recorded regardless of the new-hire date range, so any employee with a
-        // state employed adds it to NewHireStates.
+        // Like the worksite state above, StateEmployed is recorded only for a hire or rehire in
+        // the new-hire date range.
         this.StoreOnCompany("NewHireStates", this.StateEmployed);
       }
     }
@@ -408,25 +410,24 @@ namespace Syvetix.EFP
 
     public override Dictionary<string, object> GetData()
     {
+      // The getter is called only for the side effect of filling the PR box slots before the data
+      // is returned.
+      this.PRExemptSalaries1Code?.ToString();
+
       //add worksite details
       if (Data.ContainsKey("WorksiteID") && !Data.ContainsKey("WorksiteName"))
       {
-        // Running this branch skips the PR box fill and base.GetData.
         var worksiteId = (string)Data["WorksiteID"];
         if (worksiteId != null)
         {
           var parent = (XmlCompanyData)Parent;
           var wsData = parent.GetWorksiteData(worksiteId);
 
-          // Worksite fields are merged in with CompanyID and WorksiteID dropped; a worksite key
-          // that the employee already has would make ToDictionary throw on the duplicate.
-          return Data.Concat(wsData.Where(w => w.Key != "CompanyID" && w.Key != "WorksiteID")).ToDictionary(d => d.Key, d => d.Value);
+          // Worksite fields are merged in, less those the employee already has, such as CompanyID,
+          // WorksiteID and the other company keys; the employee's own value stays.
+          return Data.Concat(wsData.Where(w => !Data.ContainsKey(w.Key))).ToDictionary(d => d.Key, d => d.Value);
         }
       }
-
-      // The getter is called only for the side effect of filling the PR box slots before the data
-      // is returned.
-      this.PRExemptSalaries1Code?.ToString();
 
       return base.GetData();
     }

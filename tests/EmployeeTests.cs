@@ -9,7 +9,7 @@ namespace Syvetix.EFP.Tests
     public class EmployeeTests
     {
         const string Company = @"
-<Company CompanyID='C301' IsSubmitter='true'>
+<Company CompanyID='C301' IsSubmitter='true' PeriodEndDate='2025-12-31'>
   <ReportingDate Value='2025-12-31' />
   <Worksite WorksiteID='W1'><wState Value='PA' /><wZip Value='01701' /></Worksite>
   <Employee EmployeeID='E1'>
@@ -32,11 +32,12 @@ namespace Syvetix.EFP.Tests
   <Payment Jurisdiction='US' Type='941' SubType='FIT'><PaymentDate Value='2025-04-15' /></Payment>
   <PaymentHistory Jurisdiction='US' Type='940' SubType=''><PaymentDate Value='2025-01-31' /></PaymentHistory>
 </Company>";
+        const string OtherCompany = "<Company CompanyID='C303'><Employee EmployeeID='E7' /></Company>";
 
         [Fact]
         public void AnswersEmployeeAndStateQueries()
         {
-            XmlDataProvider provider = TestXml.Load(Company);
+            XmlDataProvider provider = TestXml.Load(Company + OtherCompany);
 
             Assert.Equal(new object[] { "E1", "E2" }, provider.Employees("C301").Select(e => e["EmployeeID"]));
             Assert.Equal(2, provider.FederalEmployees("C301").Count());
@@ -48,13 +49,18 @@ namespace Syvetix.EFP.Tests
             Assert.Equal("PA", paRow["State"]);
             Assert.Equal(4000m, paRow["AnnualSutaWages"]);
             Assert.Equal("01701", paRow["wZip"]);
+            // A company key that is not text is handed on to the children, and the worksite's copy
+            // does not clash with the employee's own.
+            Assert.Equal(new DateTime(2025, 12, 31), paRow["PeriodEndDate"]);
             Assert.Equal(new object[] { "E2" }, provider.EmployeesForState("C301", "OH").Select(e => e["EmployeeID"]));
+            // With no company named, a company without the employee adds nothing.
+            Assert.Equal("PA", provider.EmployeeForState(null, "E1", null).Single()["State"]);
         }
 
         [Fact]
         public void AnswersEmployeeLocalQueries()
         {
-            XmlDataProvider provider = TestXml.Load(Company);
+            XmlDataProvider provider = TestXml.Load(Company + OtherCompany);
 
             Assert.Equal(100m, provider.EmployeeForLocal("C301", "E1", "PA", "US-PA-YorkCollection", "671401").Single()["AnnualLocalWages"]);
             // A local with a tax type is a local-other row and is left out here.
@@ -63,6 +69,8 @@ namespace Syvetix.EFP.Tests
             Assert.Equal(new object[] { "LST" }, provider.EmployeesForLocalOther("C301", "PA", null, null, null).Select(r => r["TaxType"]));
             Assert.Equal(new[] { "US-PA-YorkCollection", "US-PA-York" }, provider.GetEmployeeLocalData("C301", "E1").Select(l => l.LocalCode));
             Assert.Empty(provider.GetEmployeeLocalData("C301", "E9"));
+            Assert.Single(provider.EmployeeForLocal(null, "E1", "PA", null, null));
+            Assert.Single(provider.EmployeeForLocalOther(null, "E1", "PA", null, null, null));
         }
 
         [Fact]
@@ -87,11 +95,14 @@ namespace Syvetix.EFP.Tests
             XmlDataProvider provider = TestXml.Load(@"
 <Company CompanyID='C302'>
   <ReportingDate Value='2025-12-31' />
-  <Employee EmployeeID='P1'><PRExemptSalariesA Value='1000' /><PRExemptSalariesC Value='500' /><PRExemptSalariesI Value='0' /></Employee>
+  <Worksite WorksiteID='W1'><wState Value='PR' /></Worksite>
+  <Employee EmployeeID='P1'><WorksiteID Value='W1' /><PRExemptSalariesA Value='1000' /><PRExemptSalariesC Value='500' /><PRExemptSalariesI Value='0' /></Employee>
   <Employee EmployeeID='P2'><PRExemptSalariesA Value='1' /><PRExemptSalariesB Value='2' /><PRExemptSalariesC Value='3' /><PRExemptSalariesD Value='4' /></Employee>
 </Company>");
 
             List<Dictionary<string, object>> rows = provider.Employees("C302").ToList();
+            // P1 works at a worksite, whose fields come with the boxes.
+            Assert.Equal("PR", rows[0]["wState"]);
             Assert.Equal("A", rows[0]["PRExemptSalaries1Code"]);
             Assert.Equal(1000m, rows[0]["PRExemptSalaries1Value"]);
             Assert.Equal("C", rows[0]["PRExemptSalaries2Code"]);

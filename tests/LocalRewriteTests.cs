@@ -7,7 +7,7 @@ namespace Syvetix.EFP.Tests
 {
     public class LocalRewriteTests
     {
-        static XmlDataProvider LoadAct32Company(string companyID)
+        static XmlDataProvider LoadAct32Company(string companyID, string otherEmployees = "")
         {
             return TestXml.Load($@"
 <Company CompanyID='{companyID}'>
@@ -30,7 +30,7 @@ namespace Syvetix.EFP.Tests
     <LocalOther State='PA' LocalCode='US-PA-Snyder' MunicipalityCode='M2' TaxType='EIT'>
       <oPSDCode Value='550101' /><oWorksiteID Value='W2' /><AnnualLocalOtherWages Value='1000' /><AnnualLocalOtherTaxWithheld Value='23' />
     </LocalOther>
-  </Employee>
+  </Employee>{otherEmployees}
 </Company>");
         }
 
@@ -65,11 +65,17 @@ namespace Syvetix.EFP.Tests
         [Fact]
         public void KeepsTheWorksitesItCreatesUsable()
         {
-            XmlDataProvider provider = LoadAct32Company("C603");
+            XmlDataProvider provider = LoadAct32Company("C603", @"
+  <Employee EmployeeID='E3'>
+    <eState Value='PA' /><ePSDCode Value='671401' /><WorksiteID Value='W1' />
+    <LocalW2 State='PA' LocalCode='US-PA-York' MunicipalityCode='M3'><PSDCode Value='671401' /><LocalTaxType Value='Resident' /></LocalW2>
+  </Employee>");
             provider.AlterForPaAct32();
 
-            // No worksite has the home PSD 671401 of E1, so one is made at the employee's address.
-            var created = provider.Worksites("C603").Single(w => (string)w["WorksiteID"] == "GSWS3");
+            // No worksite has the home PSD 671401 of E1, so one is made at the employee's address,
+            // and E3, with the same home PSD, finds it.
+            var created = provider.Worksites("C603").Single(w => (string)w["wPSDCode"] == "671401");
+            Assert.Equal("GSWS3", created["WorksiteID"]);
             Assert.Equal("671401", created["wPSDCode"]);
             Assert.Equal("12 Oak Ave", created["wAddress1"]);
             provider.RemoveUnutilizedData(new System.Collections.Generic.List<string> { "wAddress1" });

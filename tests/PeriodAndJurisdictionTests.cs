@@ -52,6 +52,7 @@ namespace Syvetix.EFP.Tests
   <Employee EmployeeID='E1'>
     <WorksiteID Value='W1' />
     <HireDate Value='2025-11-03' />
+    <StateEmployed Value='NJ' />
     <StateW2 State='PA'><AnnualStateWages Value='10' /><QuarterlyStateWages Value='5' /><MonthlyStateWages Value='2' /></StateW2>
     <Suta State='PA'><AnnualSutaWages Value='10' /><QuarterlySutaWages Value='5' /><MonthlySutaWages Value='2' /></Suta>
     <LocalW2 State='PA' LocalCode='US-PA-YorkCollection' MunicipalityCode='M1'>{Wages}</LocalW2>
@@ -59,7 +60,7 @@ namespace Syvetix.EFP.Tests
     <LocalOther State='OH' LocalCode='US-OH-Columbus' MunicipalityCode='M3' TaxType='City'><AnnualLocalOtherWages Value='10' /><QuarterlyLocalOtherWages Value='5' /><MonthlyLocalOtherWages Value='2' /></LocalOther>
   </Employee>
   <Employee EmployeeID='E2'>
-    <StateEmployed Value='NJ' />
+    <StateEmployed Value='VA' />
     <ContractFirstPaymentDate Value='2025-12-01' />
     <StateW2 State='NJ'><AnnualStateWages Value='0' /></StateW2>
   </Employee>
@@ -79,7 +80,8 @@ namespace Syvetix.EFP.Tests
             Assert.Empty(provider.LocalCodesForAct32CombinedReporting);
             Assert.All(new[] { provider.AnnualLocalOtherLocalCodesWithData, provider.QuarterlyLocalOtherLocalCodesWithData, provider.MonthlyLocalOtherLocalCodesWithData },
                 codes => Assert.Equal(new[] { "US-OH-Columbus" }, codes));
-            // A new hire counts in its worksite's state, a contractor with no worksite in the company's state.
+            // A new hire counts in its worksite's state and its state employed, a contractor with no
+            // worksite in the company's state only.
             Assert.Equal(new[] { "PA", "NJ", "DE" }, provider.NewHireStatesWithData);
             Assert.Equal(new[] { "MD", "DE" }, provider.ContractorNewHireStatesWithData);
         }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Syvetix.EFP;
 using Xunit;
 
@@ -61,6 +63,33 @@ namespace Syvetix.EFP.Tests
             Assert.True(provider.HasAnnualW2GData);
             // An amount of zero is nothing to file.
             Assert.False(provider.HasAnnual1099NecData);
+        }
+
+        [Fact]
+        public void AsksTheServiceAgainAfterAFailedCall()
+        {
+            // As on first use in a new process, with the service unreachable.
+            foreach (string cache in new[] { "_fieldDataTypes", "_ten99TFCBoxCodeMapping", "_ten99BoxCodeMapping" })
+                typeof(XmlData).GetField(cache, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            string company = @"
+<Company CompanyID='C405'>
+  <ReportingDate Value='2025-12-31' /><cZip Value='01234' />
+  <Vendor VendorID='V1'><Form1099 Type='MISC'><Box1099 Number='1' Value='2400' /></Form1099></Vendor>
+</Company>";
+            Environment.SetEnvironmentVariable("EFP_SERVICE_DATA", Path.Combine(Path.GetTempPath(), "missing-EFPServiceData.xml"));
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => TestXml.Load(company));
+                Assert.ThrowsAny<Exception>(() => XmlData.Ten99BoxCodeMapping);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("EFP_SERVICE_DATA", null);
+            }
+
+            XmlDataProvider provider = TestXml.Load(company);
+            Assert.Equal("01234", provider.Companies.Single()["cZip"]);
+            Assert.Equal(2400m, provider.Vendor1099Miscs("C405", null).Single()["Rents"]);
         }
 
         [Fact]
