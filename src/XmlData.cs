@@ -116,10 +116,10 @@ namespace Syvetix.EFP
             _ten99BoxCodeMapping = new Dictionary<TypeBoxCodeYearKey, AdditionalFormBoxInfo>();
             try
             {
-                foreach (var tenninetyAndMapping in EFPWebService.Client.Get1099BoxMappingsWithYear())
+                foreach (var boxMapping in EFPWebService.Client.Get1099BoxMappingsWithYear())
                 {
-                    _ten99TFCBoxCodeMapping.Add(new TypeTFCBoxCodeYearKey(tenninetyAndMapping.Ten99Type, tenninetyAndMapping.TFCBoxCode.ToLower(), tenninetyAndMapping.Year), new AdditionalFormBoxInfo(tenninetyAndMapping.Name, tenninetyAndMapping.DataType, tenninetyAndMapping.Box.ToLower(), tenninetyAndMapping.TFCBoxCode.ToLower()));
-                    _ten99BoxCodeMapping.Add(new TypeBoxCodeYearKey(tenninetyAndMapping.Ten99Type, tenninetyAndMapping.Box.ToLower(), tenninetyAndMapping.Year), new AdditionalFormBoxInfo(tenninetyAndMapping.Name, tenninetyAndMapping.DataType, tenninetyAndMapping.Box.ToLower(), tenninetyAndMapping.TFCBoxCode.ToLower()));
+                    _ten99TFCBoxCodeMapping.Add(new TypeTFCBoxCodeYearKey(boxMapping.Ten99Type, boxMapping.TFCBoxCode.ToLower(), boxMapping.Year), new AdditionalFormBoxInfo(boxMapping.Name, boxMapping.DataType, boxMapping.Box.ToLower(), boxMapping.TFCBoxCode.ToLower()));
+                    _ten99BoxCodeMapping.Add(new TypeBoxCodeYearKey(boxMapping.Ten99Type, boxMapping.Box.ToLower(), boxMapping.Year), new AdditionalFormBoxInfo(boxMapping.Name, boxMapping.DataType, boxMapping.Box.ToLower(), boxMapping.TFCBoxCode.ToLower()));
                 }
 
                 List<string> numericDataTypes = new List<string>(new string[] { "System.Decimal", "System.Boolean", "System.Int32", "System.DateTime" });
@@ -331,22 +331,22 @@ namespace Syvetix.EFP
                 if(excludeChildDataWithName == null || key.Contains(excludeChildDataWithName) == false)
                 foreach (var child in Children[key])
                 {
-                    bool doesntMatch = false;
+                    bool matches = false;
                     foreach (var searchParameter in searchParameters)
                     {
                         if (child.PrimaryKeys.Contains(searchParameter.Name) == false)
                         {
-                            doesntMatch = false;
+                            matches = false;
                             break;
                         }
                         if (searchParameter.Equals(child.GetData()[searchParameter.Name]) == false)
                         {
-                            doesntMatch = false;
+                            matches = false;
                             break;
                         }
-                        doesntMatch = true;
+                        matches = true;
                     }
-                    if (doesntMatch == true)
+                    if (matches == true)
                         yield return child.GetData();
                 }
             }
@@ -373,13 +373,13 @@ namespace Syvetix.EFP
             else
             {
                 List<SearchParameter> l = listOfLists[0];
-                List<List<SearchParameter>> rol = new List<List<SearchParameter>>();
+                List<List<SearchParameter>> remainingLists = new List<List<SearchParameter>>();
                 foreach (var item in listOfLists)
                 {
                     // Drops the first list by reference to get the remaining lists for the
                     // recursive call.
                     if (item != l)
-                        rol.Add(item);
+                        remainingLists.Add(item);
                 }
                 foreach (var item in l)
                 {
@@ -387,11 +387,10 @@ namespace Syvetix.EFP
                     // and removed after it, so the caller gets prefix back unchanged.
                     prefix.Add(item);
 
-                    List<List<SearchParameter>> recoordinates = new List<List<SearchParameter>>();
-                    FillAllSearchParameterPermutations(rol, prefix, out recoordinates);
-                    foreach (var asdf in recoordinates)
+                    FillAllSearchParameterPermutations(remainingLists, prefix, out List<List<SearchParameter>> permutations);
+                    foreach (var permutation in permutations)
                     {
-                        filledListOfLists.Add(asdf);
+                        filledListOfLists.Add(permutation);
                     }
                     prefix.Remove(item);
                 }
@@ -447,15 +446,15 @@ namespace Syvetix.EFP
             Dictionary<string, object> data = new Dictionary<string, object>();
             data = CombineDictionaries(data, GetData());
             bool foundNoData = true;
-            foreach (var asdf in listOfListOfSearchParameters)
+            foreach (var permutation in listOfListOfSearchParameters)
             {
                 bool foundData = false;
                 // Each combination starts again from this node's own data. Matching children are
                 // merged in order, and a later child overwrites an earlier one's keys.
                 Dictionary<string, object> dictData = data;                                
-                foreach (var area in GetChildDataWithSearchParameters(asdf, excludeChildrenWithName))
+                foreach (var childData in GetChildDataWithSearchParameters(permutation, excludeChildrenWithName))
                 {
-                    dictData = CombineDictionaries(dictData, area);
+                    dictData = CombineDictionaries(dictData, childData);
                     foundData = true;
                 }
                 if (foundData)
@@ -744,7 +743,7 @@ namespace Syvetix.EFP
                     else if (reader.NodeType == XmlNodeType.Element && reader.HasAttributes && reader.Name == "Box1099")
                     {
                         // Forms without an entry get a type that matches no mapping key, so all
-                        // their boxes go through AddUnknowwn1099Box.
+                        // their boxes go through AddUnknown1099Box.
                         string type = null;
                         if (New1099TypeMapping.ContainsKey(this.Name) == false)
                             type = "Unknown1099Type";
@@ -766,7 +765,7 @@ namespace Syvetix.EFP
                         }
                         else
                         {
-                            AddUnknowwn1099Box("Box1099Code" + k.BoxCode, reader["Value"], k);
+                            AddUnknown1099Box("Box1099Code" + k.BoxCode, reader["Value"], k);
                         }
                     }
 
@@ -829,7 +828,7 @@ namespace Syvetix.EFP
         /// one text field. For example, "12 Main" followed by "Unit 4" gives "12 Main Unit 4". All
         /// other boxes go through AddData.
         /// </summary>
-        private void AddUnknowwn1099Box(string fieldName, string value, TypeBoxCodeYearKey key)
+        private void AddUnknown1099Box(string fieldName, string value, TypeBoxCodeYearKey key)
         {
             if (value == null)
                 return;
@@ -902,18 +901,18 @@ namespace Syvetix.EFP
                 List<XmlData> dataToRemove = new List<XmlData>();
                 foreach (var childXmlData in Children[key])
                 {
-                    bool dataBelongsToPermutation = false;
+                    bool doesntMatch = false;
                     foreach (string primaryKey in childXmlData.PrimaryKeys)
                     {
                         // A parameter with a null Value, or a child without that key in Data,
                         // throws here.
                         if (searchParameters.Any(s => s.Name == primaryKey) && searchParameters.Where(s => s.Name == primaryKey).First().Value.ToString() != childXmlData.Data[primaryKey].ToString())
                         {
-                            dataBelongsToPermutation = true;
+                            doesntMatch = true;
                             break;
                         }
                     }
-                    if (dataBelongsToPermutation == true)
+                    if (doesntMatch == true)
                         dataToRemove.Add(childXmlData);
                     else
                         childXmlData.RemoveAnyDataThatDoesntMatchSearchParameters(searchParameters);

@@ -283,14 +283,14 @@ namespace Syvetix.EFP
             {
                 _employeeForLocalCache = new Dictionary<CompanyEmployeeStateLocalMuniKey, List<Dictionary<string, object>>>();
             }
-            CompanyEmployeeStateLocalMuniKey cesk = new CompanyEmployeeStateLocalMuniKey(companyID, employeeID, state, localCode, municipalityCode);
+            CompanyEmployeeStateLocalMuniKey cacheKey = new CompanyEmployeeStateLocalMuniKey(companyID, employeeID, state, localCode, municipalityCode);
             
             // The result is cached per full parameter set. Only the first call for a key scans the
             // companies, and later calls replay the stored list even if the data has changed
             // since.
-            if (!_employeeForLocalCache.ContainsKey(cesk))
+            if (!_employeeForLocalCache.ContainsKey(cacheKey))
             {
-                _employeeForLocalCache[cesk] = new List<Dictionary<string, object>>();
+                _employeeForLocalCache[cacheKey] = new List<Dictionary<string, object>>();
 
                 foreach (XmlCompanyData company in companies)
                 {
@@ -324,7 +324,7 @@ namespace Syvetix.EFP
                                         {
                                             if (string.IsNullOrEmpty(municipalityCode) || (localData.ContainsKey("MunicipalityCode") && (string)localData["MunicipalityCode"] == municipalityCode))
                                             {
-                                                _employeeForLocalCache[cesk].Add(localData);
+                                                _employeeForLocalCache[cacheKey].Add(localData);
                                             }
                                         }
                                     }
@@ -334,7 +334,7 @@ namespace Syvetix.EFP
                     }
                 }
             }
-            foreach (Dictionary<string, object> dict in _employeeForLocalCache[cesk])
+            foreach (Dictionary<string, object> dict in _employeeForLocalCache[cacheKey])
             {
                 yield return dict;
             }
@@ -437,25 +437,25 @@ namespace Syvetix.EFP
             }
             // The cache is keyed by company ID alone. A null or empty ID caches employees of all
             // companies.
-            CompanyKey cesk = new CompanyKey(companyID);
+            CompanyKey cacheKey = new CompanyKey(companyID);
 
-            if (!_federalEmployeesCache.ContainsKey(cesk))
+            if (!_federalEmployeesCache.ContainsKey(cacheKey))
             {
                 // The list is stored before it is filled, so the key exists from the first call
                 // on.
-                _federalEmployeesCache[cesk] = new List<Dictionary<string, object>>();
+                _federalEmployeesCache[cacheKey] = new List<Dictionary<string, object>>();
                 foreach (XmlCompanyData company in companies)
                 {
                     if (companyID == null || companyID.Length == 0 || company.CompanyID == companyID)
                     {
                         foreach (XmlEmployeeData employee in company.Employees)
                         {
-                            _federalEmployeesCache[cesk].Add(employee.GetData());
+                            _federalEmployeesCache[cacheKey].Add(employee.GetData());
                         }
                     }
                 }
             }
-            foreach (Dictionary<string, object> dict in _federalEmployeesCache[cesk])
+            foreach (Dictionary<string, object> dict in _federalEmployeesCache[cacheKey])
             {
                 yield return dict;
             }
@@ -597,9 +597,9 @@ namespace Syvetix.EFP
             {
                 if (companyID == null || companyID.Length == 0 || company.CompanyID == companyID)
                 {
-                    foreach (Xml940StateCreditReductionData creditReduction in company.Company940ScheduleRs)
+                    foreach (Xml940StateCreditReductionData scheduleR in company.Company940ScheduleRs)
                     {
-                        yield return creditReduction.GetData();
+                        yield return scheduleR.GetData();
                     }
                 }
             }
@@ -656,9 +656,9 @@ namespace Syvetix.EFP
             {
                 if (companyID == null || companyID.Length == 0 || company.CompanyID == companyID)
                 {
-                    foreach (XmlWorkersCompensationData worksite in company.WorkersCompensations)
+                    foreach (XmlWorkersCompensationData workersCompensation in company.WorkersCompensations)
                     { 
-                        yield return worksite.GetData();
+                        yield return workersCompensation.GetData();
                     }
                 }
             }
@@ -715,9 +715,9 @@ namespace Syvetix.EFP
             {
                 foreach (XmlCompanyData company in companies)
                 {
-                    foreach (XmlEParameterData eParameters in company.EParameters)
+                    foreach (XmlEParameterData eParameter in company.EParameters)
                     {
-                        yield return eParameters.GetData();
+                        yield return eParameter.GetData();
                     }
                 }
             }
@@ -1256,7 +1256,7 @@ namespace Syvetix.EFP
         public void ConvertOldLocalsToEFPLocals()
         {
             List<LocalMuni> localCodesToConvert = new List<LocalMuni>();
-            bool rebuildCLocalHash = false;
+            bool rebuildLocalCaches = false;
             foreach (XmlCompanyData company in companies)
             {
                 foreach (XmlData d in company.Employees)
@@ -1271,7 +1271,7 @@ namespace Syvetix.EFP
                         if (incorrectSpellingLocal != null)
                         {
                             incorrectSpellingLocal.LocalCode = this.IncorrectToCorrectLocalSpellings[l];
-                            rebuildCLocalHash = true;
+                            rebuildLocalCaches = true;
                         }
                     });
 
@@ -1308,7 +1308,7 @@ namespace Syvetix.EFP
                 localsFound.AddRange(EFPCommon.EFPWebService.Client.GetOldToNewLocalCodeConversionMapping(localCodesToConvert.ToArray()));
                 if (localsFound.Count > 0)
                 {
-                    rebuildCLocalHash = true;
+                    rebuildLocalCaches = true;
                     foreach (XmlCompanyData company in companies)
                     {
                         foreach (XmlData d in company.Employees)
@@ -1346,7 +1346,7 @@ namespace Syvetix.EFP
             }
             // Local caches must be rebuilt after any rename so that later lookups see the new
             // codes.
-            if (rebuildCLocalHash)
+            if (rebuildLocalCaches)
             {
                 foreach (XmlCompanyData company in companies)
                 {

@@ -33,9 +33,9 @@ namespace Syvetix.EFP
 		/// instead returns every direct child keyed by State, LocalCode and MunicipalityCode, with
 		/// no tax-type filter.
 		/// </summary>
-		protected virtual IEnumerable<Dictionary<string, object>> GetDataForLocalProtected(string state, string localCode, string muncipalityCode)
+		protected virtual IEnumerable<Dictionary<string, object>> GetDataForLocalProtected(string state, string localCode, string municipalityCode)
 		{
-			if (state == null && localCode == null && muncipalityCode == null)
+			if (state == null && localCode == null && municipalityCode == null)
 			{
 				foreach (string name in Children.Keys)
 				{
@@ -66,7 +66,7 @@ namespace Syvetix.EFP
 				else
 				{
 					parameters.Add(new SearchParameter("LocalCode", localCode));
-					parameters.Add(new SearchParameter("MunicipalityCode", muncipalityCode));
+					parameters.Add(new SearchParameter("MunicipalityCode", municipalityCode));
 				}
 
 				// The full result is read into a list before any record is yielded.
@@ -85,7 +85,7 @@ namespace Syvetix.EFP
 		/// Like GetDataForLocalProtected, but matches one tax type. At the Company level taxType is
 		/// not added as a search term, so records of every tax type come back.
 		/// </summary>
-		protected virtual IEnumerable<Dictionary<string, object>> GetDataForLocalOtherProtected(string state, string localCode, string muncipalityCode, string taxType)
+		protected virtual IEnumerable<Dictionary<string, object>> GetDataForLocalOtherProtected(string state, string localCode, string municipalityCode, string taxType)
 		{
 			List<SearchParameter> parameters = new List<SearchParameter>();
 			parameters.Add(new SearchParameter("State", state));
@@ -96,7 +96,7 @@ namespace Syvetix.EFP
 			else
 			{
 				parameters.Add(new SearchParameter("LocalCode", localCode));
-				parameters.Add(new SearchParameter("MunicipalityCode", muncipalityCode));
+				parameters.Add(new SearchParameter("MunicipalityCode", municipalityCode));
 				parameters.Add(new SearchParameter("TaxType", taxType));
 			}
 			return GetMyDataAndChildDataWithSearchParameters(parameters, null);

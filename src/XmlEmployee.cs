@@ -308,26 +308,26 @@ namespace Syvetix.EFP
       {
         // Runs only while no PRExemptSalaries1Code is stored; after that every call is a no-op,
         // including when validation returned errors and stored nothing.
-        var v = pr.ValidatePRBox16Codes(GetReportingYear(this), PRExemptSalariesA, PRExemptSalariesB, PRExemptSalariesC, PRExemptSalariesD, PRExemptSalariesE, PRExemptSalariesF, PRExemptSalariesG, PRExemptSalariesH, PRExemptSalariesI);
+        var box16Result = pr.ValidatePRBox16Codes(GetReportingYear(this), PRExemptSalariesA, PRExemptSalariesB, PRExemptSalariesC, PRExemptSalariesD, PRExemptSalariesE, PRExemptSalariesF, PRExemptSalariesG, PRExemptSalariesH, PRExemptSalariesI);
         // When validation reports errors nothing is stored and the code getters return null.
-        if(v.Errors.Count == 0)
+        if(box16Result.Errors.Count == 0)
         {
-          if(Data.ContainsKey("PRExemptSalaries1Code") == false && v.Box16 != null)
+          if(Data.ContainsKey("PRExemptSalaries1Code") == false && box16Result.Box16 != null)
           {
             // Box16 maps to slot 1, Box16a to slot 2 and Box16b to slot 3; code and value are
             // always added as a pair.
-            this.Data.Add("PRExemptSalaries1Code", v.Box16.Code);
-            this.Data.Add("PRExemptSalaries1Value", v.Box16.Value);
+            this.Data.Add("PRExemptSalaries1Code", box16Result.Box16.Code);
+            this.Data.Add("PRExemptSalaries1Value", box16Result.Box16.Value);
           }
-          if (Data.ContainsKey("PRExemptSalaries2Code") == false && v.Box16a != null)
+          if (Data.ContainsKey("PRExemptSalaries2Code") == false && box16Result.Box16a != null)
           {
-            this.Data.Add("PRExemptSalaries2Code", v.Box16a.Code);
-            this.Data.Add("PRExemptSalaries2Value", v.Box16a.Value);
+            this.Data.Add("PRExemptSalaries2Code", box16Result.Box16a.Code);
+            this.Data.Add("PRExemptSalaries2Value", box16Result.Box16a.Value);
           }
-          if (Data.ContainsKey("PRExemptSalaries3Code") == false && v.Box16b != null)
+          if (Data.ContainsKey("PRExemptSalaries3Code") == false && box16Result.Box16b != null)
           {
-            this.Data.Add("PRExemptSalaries3Code", v.Box16b.Code);
-            this.Data.Add("PRExemptSalaries3Value", v.Box16b.Value);
+            this.Data.Add("PRExemptSalaries3Code", box16Result.Box16b.Code);
+            this.Data.Add("PRExemptSalaries3Value", box16Result.Box16b.Value);
           }
         }
       }
