@@ -307,7 +307,7 @@ namespace Syvetix.EFP
                         }
                         else
                         {
-                            empsToLookThrough.Add((XmlData)company.GetEmployee(employeeID));
+                            empsToLookThrough.Add(company.GetEmployee(employeeID));
                         }
 
                         foreach (XmlEmployeeData employee in empsToLookThrough)
@@ -358,7 +358,7 @@ namespace Syvetix.EFP
                         }
                         else
                         {
-                            empsToLookThrough.Add((XmlData)company.GetEmployee(employeeID));
+                            empsToLookThrough.Add(company.GetEmployee(employeeID));
                         }
 
                         foreach (XmlEmployeeData employee in empsToLookThrough)
@@ -475,7 +475,7 @@ namespace Syvetix.EFP
                     }
                     else
                     {
-                        empsToLookThrough.Add((XmlData)company.GetEmployee(employeeID));
+                        empsToLookThrough.Add(company.GetEmployee(employeeID));
                     }
 
                     foreach (XmlEmployeeData employee in empsToLookThrough)
@@ -1187,10 +1187,10 @@ namespace Syvetix.EFP
             info1.ReportingJurisdiction = "US-PA-SnyderCollection";
             info1.ResidentJurisdiction = "US-PA-MiddWest/Adams";
             info1.ResidentName = "Midd West School District / Adams Township (Snyder County) Total EIT";
-            info1.ResidentTaxRate = (decimal).023;
+            info1.ResidentTaxRate = .023m;
             info1.NonResidentJurisdiction = "US-PA-Adams(SnyderCounty)";
             info1.NonResidentName = "Adams Township (Snyder County) NR EIT";
-            info1.NonResidentTaxRate = (decimal).005;
+            info1.NonResidentTaxRate = .005m;
             returnList.Add(info1);
 
             PSDReportingInfo info2 = new PSDReportingInfo();
@@ -1198,10 +1198,10 @@ namespace Syvetix.EFP
             info2.ReportingJurisdiction = "US-PA-WashingtonCollection";
             info2.ResidentJurisdiction = "US-PA-Washington/EastWshngtn";
             info2.ResidentName = "Washington School District / East Washington Boro (Washington County) Total EIT";
-            info2.ResidentTaxRate = (decimal).01;
+            info2.ResidentTaxRate = .01m;
             info2.NonResidentJurisdiction = "US-PA-EastWshngtn(WshngtnCounty)";
             info2.NonResidentName = "East Washington Boro (Washington County) NR EIT";
-            info2.NonResidentTaxRate = (decimal).005;
+            info2.NonResidentTaxRate = .005m;
             returnList.Add(info2);
 
             PSDReportingInfo info3 = new PSDReportingInfo();
@@ -1209,10 +1209,10 @@ namespace Syvetix.EFP
             info3.ReportingJurisdiction = "US-PA-WashingtonCollection";
             info3.ResidentJurisdiction = "US-PA-Washington/Washington";
             info3.ResidentName = "Washington School District / Washington City (Washington County) Total EIT";
-            info3.ResidentTaxRate = (decimal).01635;
+            info3.ResidentTaxRate = .01635m;
             info3.NonResidentJurisdiction = "US-PA-WashingtonCity(WashingtonCounty)";
             info3.NonResidentName = "Washington City (Washington County) NR EIT";
-            info3.NonResidentTaxRate = (decimal).01635;
+            info3.NonResidentTaxRate = .01635m;
             returnList.Add(info3);
 
             PSDReportingInfo info4 = new PSDReportingInfo();
@@ -1220,10 +1220,10 @@ namespace Syvetix.EFP
             info4.ReportingJurisdiction = "US-PA-WestmorelandCollection";
             info4.ResidentJurisdiction = "US-PA-Hempfield/Youngwood";
             info4.ResidentName = "Hempfield Area School District / Youngwood Boro (Westmoreland County) Total EIT";
-            info4.ResidentTaxRate = (decimal).01;
+            info4.ResidentTaxRate = .01m;
             info4.NonResidentJurisdiction = "US-PA-Youngwood(WstmrlndCounty)";
             info4.NonResidentName = "Youngwood Boro (Westmoreland County) NR EIT";
-            info4.NonResidentTaxRate = (decimal).01;
+            info4.NonResidentTaxRate = .01m;
             returnList.Add(info4);
 
             PSDReportingInfo info5 = new PSDReportingInfo();
@@ -1231,10 +1231,10 @@ namespace Syvetix.EFP
             info5.ReportingJurisdiction = "US-PA-YorkCollection";
             info5.ResidentJurisdiction = "US-PA-YorkCity/York";
             info5.ResidentName = "York City School District / York City (York County) Total EIT";
-            info5.ResidentTaxRate = (decimal).01;
+            info5.ResidentTaxRate = .01m;
             info5.NonResidentJurisdiction = "US-PA-YorkCity(YorkCounty)";
             info5.NonResidentName = "York City (York County) NR EIT";
-            info5.NonResidentTaxRate = (decimal).01;
+            info5.NonResidentTaxRate = .01m;
             returnList.Add(info5);
 
             return returnList;
@@ -1318,10 +1318,6 @@ namespace Syvetix.EFP
                             {
                                 foreach (XmlEmployeeLocalData local in emp.EmployeeLocals.Where(e => !e.LocalCode.StartsWith("US-")).ToList())
                                 {
-                                    if (local.LocalCode.ToLower().Contains("pon") && local.State == "MI")
-                                    {
-                                        local.ToString();
-                                    }
                                     EFPOldToNewLocalMappingInfo mappingData = localsFound.Where(m => m.LocalCode == local.LocalCode && m.MunicipalityCode == local.MunicipalityCode).FirstOrDefault();
                                     // A mapping is applied only when it carries a TaxType.
                                     // Unmapped locals keep their old code.
@@ -1444,10 +1440,10 @@ namespace Syvetix.EFP
                 unknownPSDInfo.ReportingJurisdiction = "";
                 unknownPSDInfo.NonResidentJurisdiction = "";
                 unknownPSDInfo.NonResidentName = "";
-                unknownPSDInfo.NonResidentTaxRate = (decimal)0;
+                unknownPSDInfo.NonResidentTaxRate = decimal.Zero;
                 unknownPSDInfo.ResidentJurisdiction = "";
                 unknownPSDInfo.ResidentName = "";
-                unknownPSDInfo.ResidentTaxRate = (decimal)0;
+                unknownPSDInfo.ResidentTaxRate = decimal.Zero;
 
                 string BLANK_PSD = "880000";
                 PSDReportingInfo blankPSDInfo = new PSDReportingInfo();
@@ -1455,10 +1451,10 @@ namespace Syvetix.EFP
                 blankPSDInfo.ReportingJurisdiction = "";
                 blankPSDInfo.NonResidentJurisdiction = "";
                 blankPSDInfo.NonResidentName = "";
-                blankPSDInfo.NonResidentTaxRate = (decimal)0;
+                blankPSDInfo.NonResidentTaxRate = decimal.Zero;
                 blankPSDInfo.ResidentJurisdiction = "";
                 blankPSDInfo.ResidentName = "";
-                blankPSDInfo.ResidentTaxRate = (decimal)0;
+                blankPSDInfo.ResidentTaxRate = decimal.Zero;
 
                 List<String> cPSDCodesToGetDataFor = new List<string>();
                 foreach (XmlCompanyData companyToConsider in companies)

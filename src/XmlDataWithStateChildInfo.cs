@@ -14,7 +14,6 @@ namespace Syvetix.EFP
 		public XmlDataWithStateChildInfo(XmlReader reader, XmlData parent)
 			: base(reader, parent)
 		{
-			string mystr = reader.ToString();
 		}
 
 		/// <summary>

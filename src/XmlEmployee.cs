@@ -412,7 +412,7 @@ namespace Syvetix.EFP
     {
       // The getter is called only for the side effect of filling the PR box slots before the data
       // is returned.
-      this.PRExemptSalaries1Code?.ToString();
+      _ = this.PRExemptSalaries1Code;
 
       //add worksite details
       if (Data.ContainsKey("WorksiteID") && !Data.ContainsKey("WorksiteName"))

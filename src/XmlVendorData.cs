@@ -363,8 +363,6 @@ public class XmlForm1099Data(XmlReader reader, XmlData parent) : XmlData(reader,
     /// reports no data.
     /// </summary>
     public bool Check1099BoxesForData(string type) {
-        // Called only for its side effect on this form; its return value is discarded.
-        GetReportingYear(this);
         // Matches whole-number text with an optional all-zero fraction, e.g. "12" or "12.00" but
         // not "12.5" or "-3".
         var rx = new Regex(@"^\d+(\.0+)?$");
